@@ -112,10 +112,10 @@ namespace ZENLELIO.MTB.MicControl
 				String myClass = MTBTool.GetStringAttribute (n.Attributes, "Class", "");
 				if (myClass.Length>0)
 				{ // custom scale class
-					// The class is resolved in this namespace, in an assembly of the running
-					// assembly's version; throwOnError is true, so an unknown name throws.
+					// The class is resolved in this namespace, in this library's assembly of the
+					// running version; throwOnError is true, so an unknown name throws.
 					Type custScaleClass = Type.GetType (String.Format(
-						"ZENLELIO.MTB.MicControl.{0}, Version={1}, Culture=neutral, PublicKeyToken=39820acb30580488", myClass, System.Reflection.Assembly.GetExecutingAssembly().GetName().Version), true); 
+						"ZENLELIO.MTB.MicControl.{0}, MTBMicControl, Version={1}, Culture=neutral, PublicKeyToken=39820acb30580488", myClass, System.Reflection.Assembly.GetExecutingAssembly().GetName().Version), true); 
 					MTBCustomScale cust = (MTBCustomScale) Activator.CreateInstance (custScaleClass, null);
 					if (cust != null)
 					{

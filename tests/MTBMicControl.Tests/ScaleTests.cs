@@ -160,6 +160,28 @@ namespace ZENLELIO.MTB.MicControl.Tests
 		}
 
 		[Fact]
+		public void ScalesFromXmlLoadACustomClass ()
+		{
+			const string custom = "<S><ADRange Min='0' Max='1000'/><ScaledRange Unit='mm' Class='MTBLinearScale' Min='0' Max='50'/></S>";
+			MTBScales scales = new MTBScales (), inverted = new MTBScales ();
+			string unit = "";
+			scales.InitFromXML (Xml (custom), ref unit);
+			inverted.InitFromXML (Xml (custom), ref unit, true);
+			MTBScale mm = scales["mm"];
+			Assert.IsType<MTBLinearScale> (mm.CustomScale);
+			Assert.Equal (20, mm.GetScaledValue (400));
+			Assert.Equal (400, mm.GetADValue (20));
+			Assert.Equal (30, inverted["mm"].GetScaledValue (400));
+			Assert.Equal (400, inverted["mm"].GetADValue (30));
+
+			mm.ChangeMaxADValue (2000);
+			Assert.Equal (2000, mm.CustomScale.MaxADValue);
+			Assert.Equal (10, mm.GetScaledValue (400));
+
+			Assert.Throws<TypeLoadException> (() => new MTBScales ().InitFromXML (Xml (custom.Replace ("MTBLinearScale", "NoSuchScale")), ref unit));
+		}
+
+		[Fact]
 		public void EqualityComparesContent ()
 		{
 			Assert.True (Table (0, 5, 10, 0, 10, 30) == Table (0, 5, 10, 0, 10, 30));
