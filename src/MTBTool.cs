@@ -122,13 +122,13 @@ namespace ZENLELIO.MTB.MicControl
     public int GetXValue(double yVal)
     {
       // BinarySearch needs the precomputed values to be ascending, so the table must be
-      // monotonically increasing in y. A miss returns the index of the next larger value.
+      // monotonically increasing in y. A miss returns the x of the next larger value.
       int retVal = m_AllValues.BinarySearch(yVal);
 
       if (retVal < 0)
-        return ~retVal;
+        return ~retVal + m_FromX;
 
-      return retVal;
+      return retVal + m_FromX;
     }
 
     public double GetYValue(int xVal)

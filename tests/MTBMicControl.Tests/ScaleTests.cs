@@ -182,6 +182,15 @@ namespace ZENLELIO.MTB.MicControl.Tests
 		}
 
 		[Fact]
+		public void SplineTableFollowsTheNaturalSpline ()
+		{
+			SplineTable spline = new SplineTable ();
+			spline.SetScaleTable (new double[,] { { 100, 150, 200 }, { 0, 10, 40 } });
+			Assert.Equal (3.125, spline.GetYValue (125), 9);
+			Assert.Equal (150, spline.GetXValue (spline.GetYValue (150)));
+		}
+
+		[Fact]
 		public void EqualityComparesContent ()
 		{
 			Assert.True (Table (0, 5, 10, 0, 10, 30) == Table (0, 5, 10, 0, 10, 30));
