@@ -752,13 +752,13 @@ namespace ZENLELIO.MTB.MicControl
     {
       if (m_CustomScale != null)
       {
-        m_CustomScale.SetRange(m_MinADValue, maxAD, m_MinScaledValue, m_MaxScaledValue);
+        m_CustomScale.SetRange(m_MinADValue, maxAD, ScaleFac < 0 ? m_MaxScaledValue : m_MinScaledValue, ScaleFac < 0 ? m_MinScaledValue : m_MaxScaledValue);
       }
       else if (m_IsLinear)
       {
         // The current scaled range is kept, so the factor changes; doubling the AD range halves
         // the factor.
-        SetScale(m_MinADValue, maxAD, m_MinScaledValue, m_MaxScaledValue);
+        SetScale(m_MinADValue, maxAD, ScaleFac < 0 ? m_MaxScaledValue : m_MinScaledValue, ScaleFac < 0 ? m_MinScaledValue : m_MaxScaledValue);
       }
       else // interpolation
       {

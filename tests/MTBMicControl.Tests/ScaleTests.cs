@@ -104,6 +104,13 @@ namespace ZENLELIO.MTB.MicControl.Tests
 			Assert.Equal (0.025, linear.ScaleFac);
 			Assert.Equal (50, linear.GetScaledValue (2000));
 
+			MTBScale falling = Linear (0, 1000, 50, 0);
+			falling.ChangeMaxADValue (2000);
+			Assert.Equal (-0.025, falling.ScaleFac);
+			Assert.Equal (50, falling.GetScaledValue (0));
+			Assert.Equal (40, falling.GetScaledValue (400));
+			Assert.Equal (0, falling.GetScaledValue (2000));
+
 			MTBScale table = Table (0, 5, 10, 0, 10, 30);
 			table.ChangeMaxADValue (20);
 			Assert.Equal (20, table.MaxADValue);
@@ -177,6 +184,8 @@ namespace ZENLELIO.MTB.MicControl.Tests
 			mm.ChangeMaxADValue (2000);
 			Assert.Equal (2000, mm.CustomScale.MaxADValue);
 			Assert.Equal (10, mm.GetScaledValue (400));
+			inverted["mm"].ChangeMaxADValue (2000);
+			Assert.Equal (40, inverted["mm"].GetScaledValue (400));
 
 			Assert.Throws<TypeLoadException> (() => new MTBScales ().InitFromXML (Xml (custom.Replace ("MTBLinearScale", "NoSuchScale")), ref unit));
 		}
