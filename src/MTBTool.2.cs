@@ -111,8 +111,8 @@ namespace ZENLELIO.MTB.MicControl
 		}
 
 		/// <summary>
-		/// Fields are read back to back, with the offset advanced by Marshal.SizeOf; a string takes
-		/// the rest, so it must be the last type.
+		/// Fields are read back to back, with the offset advanced by the width the encoder writes; a
+		/// string takes the rest, so it must be the last type.
 		/// </summary>
 		public static object[] ConvertCan29Data (byte[] dataArray, params Type[] types)
 		{
@@ -125,7 +125,7 @@ namespace ZENLELIO.MTB.MicControl
 
 				if (types[i] != typeof(string))
 				{
-					int size = Marshal.SizeOf (types[i]);
+					int size = Can29Size (types[i]);
 					idx += size;
 				}
 			}
@@ -142,7 +142,7 @@ namespace ZENLELIO.MTB.MicControl
 				res = ConvertCan29String (dataArray, index);
 			else
 			{
-				int size = Marshal.SizeOf (type);
+				int size = Can29Size (type);
 				byte[] reversed = MTBTool.Reverse (dataArray, index, size);
 
 				if (type == typeof (bool))
@@ -171,6 +171,14 @@ namespace ZENLELIO.MTB.MicControl
 					res = (sbyte)reversed[0];
 			}
 			return res;		
+		}
+
+		/// <summary>
+		/// The width the encoder writes: bool 1 byte and char 2, as BitConverter gives them.
+		/// </summary>
+		private static int Can29Size (Type type)
+		{
+			return type == typeof (bool) ? 1 : type == typeof (char) ? 2 : Marshal.SizeOf (type);
 		}
 
 		/// <summary>

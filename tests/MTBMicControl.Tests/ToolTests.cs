@@ -1,3 +1,4 @@
+using System;
 using Xunit;
 
 namespace ZENLELIO.MTB.MicControl.Tests
@@ -36,6 +37,14 @@ namespace ZENLELIO.MTB.MicControl.Tests
 			Assert.Equal (1f, MTBTool.ConvertCan29Float (new byte[] { 0x3F, 0x80, 0, 0 }, 0));
 			Assert.Equal (1.0, MTBTool.ConvertCan29Double (new byte[] { 0x3F, 0xF0, 0, 0, 0, 0, 0, 0 }, 0));
 			Assert.Equal ("AB", MTBTool.ConvertCan29String (data, 4));
+		}
+
+		[Fact]
+		public void Can29DataRoundTripsEveryListedType ()
+		{
+			object[] values = { true, 'Z', 1.5, 2.5f, (short) -3, 7, -8L, (ushort) 9, 10u, 11ul, (byte) 12, (sbyte) -13, "rest" };
+			byte[] bytes = MTBTool.ConvertCan29Data (values);
+			Assert.Equal (values, MTBTool.ConvertCan29Data (bytes, Array.ConvertAll (values, v => v.GetType ())));
 		}
 
 		[Fact]
