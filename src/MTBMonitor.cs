@@ -9,7 +9,7 @@ namespace ZENLELIO.MTB.MicControl
 	{
 		private static MTBMonitor m_Instance = new MTBMonitor ();
 		private bool m_IsEnabled = false;
-		private Hashtable m_NamesFromURI = Hashtable.Synchronized (new Hashtable ());
+		private Hashtable m_NamesFromURI = new Hashtable ();
 
 		public static MTBMonitor Instance
 		{
