@@ -14,12 +14,14 @@ namespace ZENLELIO.MTB.MicControl
 	public class AsyncHelper
 	{
 		/// <summary>
-		/// Passed as async state to the completion callback; FinishEvent is null for queued events.
+		/// Passed as async state to the completion callback; FinishEvent is null for queued events,
+		/// and ClientID names the queue that delivered the event, if any.
 		/// </summary>
 		private class EndInvokeInformation 
 		{
 			public Delegate D;
 			public ManualResetEvent FinishEvent;
+			public string ClientID;
 
 			public EndInvokeInformation (Delegate d, ManualResetEvent finishEvent)
 			{
@@ -70,6 +72,25 @@ namespace ZENLELIO.MTB.MicControl
 				/* Ignore the exception since we are not waiting for this event.
 				 Reason is, that the event was fired from a different thread then this, and therefore we cannot 
 				 handle this error here anyway. At this point it would be best just to air on the side of caution. */ 
+			}
+		}
+
+		/// <summary>
+		/// As FireAndForgetRaw, but the completion signals the queue of clientID without asking
+		/// the sink again, which may be unreachable by then.
+		/// </summary>
+		private static void FireQueued (string clientID, Delegate toInvoke, object[] args)
+		{
+			try
+			{
+				EndInvokeInformation endInfo = new EndInvokeInformation(toInvoke, null);
+				endInfo.ClientID = clientID;
+				DynamicInvokeShimProc dynInvoker = new DynamicInvokeShimProc (DynamicInvokeShim);
+				dynInvoker.BeginInvoke (toInvoke, args, new AsyncCallback (DynamicInvokeDone), endInfo);
+			}
+			catch (Exception exc)
+			{
+				Trace.WriteLine ("FireQueued failed: " + exc.Message);
 			}
 		}
 
@@ -168,7 +189,7 @@ namespace ZENLELIO.MTB.MicControl
 				{
 					EndInvokeInformation e = (EndInvokeInformation) ar.AsyncState;
 					int targetID;
-					string toInvokeClientID = GetTargetClientID (e.D, out targetID);
+					string toInvokeClientID = e.ClientID != null ? e.ClientID : GetTargetClientID (e.D, out targetID);
 					if (ClientEventQueues.ContainsKey (toInvokeClientID))
 						((QueuedEvents) ClientEventQueues[toInvokeClientID]).EventCompleted ();
 
@@ -305,7 +326,7 @@ namespace ZENLELIO.MTB.MicControl
 						DelegateDescription elem = Dequeue ();
 						if (elem != null)
 							// shim-wrapped delegate invoke
-							AsyncHelper.FireAndForgetRaw (elem.d, elem.args);
+							AsyncHelper.FireQueued (m_TargetClientID, elem.d, elem.args);
 
 						// release thread execution to completely 
 						// process invocation -> desperate!
@@ -406,13 +427,17 @@ namespace ZENLELIO.MTB.MicControl
 		static private Hashtable ClientEventQueues = new Hashtable ();
 
 		/// <summary>
-		/// A later FireAndForget for the same client creates a fresh queue and thread.
+		/// Stops the client's queue thread; a later FireAndForget for the same client creates a
+		/// fresh queue and thread.
 		/// </summary>
 		public static void DisposeClient (string clientID)
 		{
 			lock (ClientEventQueues.SyncRoot)
 			{
+				QueuedEvents queue = (QueuedEvents) ClientEventQueues[clientID];
 				ClientEventQueues.Remove (clientID);
+				if (queue != null)
+					queue.Dispose ();
 			}
 		}
 

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Globalization;
+using System.Security;
 using ZENLELIO.MTB.Api;
 using ZENLELIO.MTB.MicControl;
 
@@ -8,8 +9,9 @@ namespace ZENLELIO.MTB.MicControl
 {
   /// <summary>
   /// Static helpers that build XML component fragments as plain strings and merge them into the
-  /// user component file. Values are inserted unescaped, so a name or text containing a quote,
-  /// '&lt;' or '&amp;' yields malformed XML that fails later in AddToUserComponentsFile.
+  /// user component file. Long names are escaped; other values are inserted unescaped, so one
+  /// containing a quote, '&lt;' or '&amp;' yields malformed XML that fails later in
+  /// AddToUserComponentsFile.
   /// </summary>
   public class MTBCreateUserComponents
   {
@@ -110,7 +112,7 @@ namespace ZENLELIO.MTB.MicControl
 
       // DisplayName gets the possibly prefixed name built above, while LongName further down
       // always keeps the unmodified long name.
-      p_XMLUserReflComp.AppendFormat("<Node Name='{0}' Type='Reflector' AutoConfigID='{0}' DisplayName='{1}' AutoDefined='true' Version='1.2'>", getReflEntries.x11_ID, p_s17_LongName);
+      p_XMLUserReflComp.AppendFormat("<Node Name='{0}' Type='Reflector' AutoConfigID='{0}' DisplayName='{1}' AutoDefined='true' Version='1.2'>", getReflEntries.x11_ID, SecurityElement.Escape(p_s17_LongName));
       p_XMLUserReflComp.AppendFormat("<Configuration Parent='.//ChangerElements'>");
       p_XMLUserReflComp.AppendFormat("<Element Class='{0},MTBKernel' Name='{1}' Position='0'>", p_s13_Class, getReflEntries.x11_ID);
       p_XMLUserReflComp.AppendFormat("<Usage>{0}</Usage>", getReflEntries.x12_Usage);
@@ -145,7 +147,7 @@ namespace ZENLELIO.MTB.MicControl
         p_XMLUserReflComp.AppendFormat("<OrderNo>{0}</OrderNo>", getReflEntries.x14_Ordernumber);
         p_XMLUserReflComp.AppendFormat("<ShortName1>{0}</ShortName1>", getReflEntries.x15_ShortName1);
         p_XMLUserReflComp.AppendFormat("<ShortName2>{0}</ShortName2>", getReflEntries.x16_ShortName2);
-        p_XMLUserReflComp.AppendFormat("<LongName>{0}</LongName>", getReflEntries.x10_LongName);
+        p_XMLUserReflComp.AppendFormat("<LongName>{0}</LongName>", SecurityElement.Escape(getReflEntries.x10_LongName));
       }
 
       if (p_Type == RefModuleType.Beamsplitter)
@@ -206,10 +208,10 @@ namespace ZENLELIO.MTB.MicControl
 
       // Name and AutoConfigID come from the ID and DisplayName from the name; replacing in the
       // user file matches on the ID.
-      p_XMLUserObjComp.AppendFormat("<Node Name='{0}' Type='Objective' AutoConfigID='{0}' DisplayName='{1}' AutoDefined='true' Version='1.2'>", getObjEntries.xn7_ID, getObjEntries.xn0_Name);
+      p_XMLUserObjComp.AppendFormat("<Node Name='{0}' Type='Objective' AutoConfigID='{0}' DisplayName='{1}' AutoDefined='true' Version='1.2'>", getObjEntries.xn7_ID, SecurityElement.Escape(getObjEntries.xn0_Name));
       // Unlike the reflector fragments this parent path has no './/' prefix.
       p_XMLUserObjComp.AppendFormat("<Configuration Parent='ChangerElements'>");
-      p_XMLUserObjComp.AppendFormat("<Element Class='MTBCtrlObjective,MTBKernel' Name='{0}' DisplayName='{1}' Position='0'>", getObjEntries.xn7_ID, getObjEntries.xn0_Name);
+      p_XMLUserObjComp.AppendFormat("<Element Class='MTBCtrlObjective,MTBKernel' Name='{0}' DisplayName='{1}' Position='0'>", getObjEntries.xn7_ID, SecurityElement.Escape(getObjEntries.xn0_Name));
       p_XMLUserObjComp.AppendFormat("<Magnification>{0}</Magnification>", getObjEntries.xn2_Magnification.ToString(CultureInfo.InvariantCulture));
       p_XMLUserObjComp.AppendFormat("<Aperture>{0}</Aperture>", getObjEntries.xn3_Aperture.ToString(CultureInfo.InvariantCulture));
       // Air is always listed first, followed by the supplied immersion value.
@@ -222,7 +224,7 @@ namespace ZENLELIO.MTB.MicControl
       p_XMLUserObjComp.AppendFormat("<ACRVersion>1</ACRVersion>");
       p_XMLUserObjComp.AppendFormat("<ACRChip>0</ACRChip>");
       p_XMLUserObjComp.AppendFormat("<Category>{0}</Category>", getObjEntries.xn9_Category);
-      p_XMLUserObjComp.AppendFormat("<LongName>{0}</LongName>", getObjEntries.xn0_Name);
+      p_XMLUserObjComp.AppendFormat("<LongName>{0}</LongName>", SecurityElement.Escape(getObjEntries.xn0_Name));
       // Min and max come from the B and A fields respectively; the order of the field letters is
       // reversed here.
       p_XMLUserObjComp.AppendFormat("<CoverSlipMin>{0}</CoverSlipMin>", getObjEntries.xnB_CoverSlipThicknessMin.ToString(CultureInfo.InvariantCulture));

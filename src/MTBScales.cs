@@ -77,7 +77,7 @@ namespace ZENLELIO.MTB.MicControl
 		}
 		public override int GetHashCode()
 		{
-			int result = base.GetHashCode();
+			int result = 0;
 			for (int i=0; i<Count; i++)
 				result = result ^ GetByIndex(i).GetHashCode();
 			return result;

@@ -198,9 +198,7 @@ namespace ZENLELIO.MTB.MicControl
     public override int GetHashCode()
     {
 
-      // The hash is identity-based while Equals compares contents, so equal tables may hash
-      // differently in dictionaries.
-      return base.GetHashCode();
+      return m_nSamples;
     }
 
   }
@@ -373,14 +371,14 @@ namespace ZENLELIO.MTB.MicControl
     public override int GetHashCode()
     {
 
-      return base.GetHashCode();
+      return m_nSamples;
     }
 
   }
 
   /// <summary>
-  /// Base for scales that supply their own mapping; MTBScale copies range, factor and offset once
-  /// when assigned.
+  /// Base for scales that supply their own mapping; MTBScale copies range, factor and offset when
+  /// assigned and after ChangeMaxADValue.
   /// </summary>
   public abstract class MTBCustomScale
   {
@@ -510,7 +508,7 @@ namespace ZENLELIO.MTB.MicControl
     public override int GetHashCode()
     {
 
-      return base.GetHashCode();
+      return MinADValue ^ MaxADValue;
     }
 
   }
@@ -635,7 +633,8 @@ namespace ZENLELIO.MTB.MicControl
 
       MTBScale s = (MTBScale)obj;
 
-      if (m_Unit != s.m_Unit || m_IsLinear != s.m_IsLinear || m_ScaleType != s.m_ScaleType || m_MaxADValue != s.m_MaxADValue || m_MinADValue != s.m_MinADValue)
+      if (m_Unit != s.m_Unit || m_IsLinear != s.m_IsLinear || m_ScaleType != s.m_ScaleType || m_MaxADValue != s.m_MaxADValue || m_MinADValue != s.m_MinADValue
+        || ScaleFac != s.ScaleFac || m_MaxScaledValue != s.m_MaxScaledValue || m_MinScaledValue != s.m_MinScaledValue)
         return false;
 
       if (m_Interpolation == null && s.m_Interpolation != null || m_Interpolation != null && s.m_Interpolation == null)
@@ -657,7 +656,7 @@ namespace ZENLELIO.MTB.MicControl
     public override int GetHashCode()
     {
 
-      return base.GetHashCode();
+      return m_MinADValue ^ m_MaxADValue;
     }
 
     public MTBCustomScale CustomScale
@@ -753,6 +752,7 @@ namespace ZENLELIO.MTB.MicControl
       if (m_CustomScale != null)
       {
         m_CustomScale.SetRange(m_MinADValue, maxAD, ScaleFac < 0 ? m_MaxScaledValue : m_MinScaledValue, ScaleFac < 0 ? m_MinScaledValue : m_MaxScaledValue);
+        CustomScale = m_CustomScale; // copy the new range, factor and offset
       }
       else if (m_IsLinear)
       {

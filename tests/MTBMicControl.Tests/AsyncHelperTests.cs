@@ -10,11 +10,18 @@ using ZENLELIO.MTB.Api;
 namespace ZENLELIO.MTB.MicControl.Tests
 {
 	/// <summary>
-	/// A caller's event sink: records what it gets; On(1) waits at Gate while Gate is reset.
+	/// A caller's event sink: records what it gets; On(1) waits at Gate while Gate is reset; after
+	/// Leave its client is gone and ClientID throws.
 	/// </summary>
 	public class Sink : MarshalByRefObject, IMTBEventSink
 	{
-		public string ClientID { get; set; }
+		string m_ClientID;
+		bool m_Gone;
+		public string ClientID
+		{
+			get { if (m_Gone) throw new RemotingException ("client gone"); return m_ClientID; }
+			set { m_ClientID = value; }
+		}
 		public ManualResetEvent Started = new ManualResetEvent (false);
 		public ManualResetEvent Gate = new ManualResetEvent (true);
 		List<int> m_Got = new List<int> ();
@@ -25,6 +32,11 @@ namespace ZENLELIO.MTB.MicControl.Tests
 			Started.Set ();
 			if (value == 1)
 				Gate.WaitOne (10000);
+		}
+
+		public void Leave ()
+		{
+			m_Gone = true;
 		}
 
 		public void Throw ()
@@ -78,6 +90,11 @@ namespace ZENLELIO.MTB.MicControl.Tests
 			AsyncHelper.FireAndForget ("s", new Action (s.Throw));
 			AsyncHelper.FireAndForget ("s", new Action<int> (s.On), 5);
 			Assert.Equal (new[] { 5 }, Eventually (s, 1));
+
+			Sink leaving = new Sink { ClientID = "" }, shared = new Sink { ClientID = "" };
+			AsyncHelper.FireAndForget ("l", new Action (leaving.Leave));
+			AsyncHelper.FireAndForget ("s", new Action<int> (shared.On), 8);
+			Assert.Equal (new[] { 8 }, Eventually (shared, 1));
 		}
 
 		[Fact]

@@ -183,6 +183,7 @@ namespace ZENLELIO.MTB.MicControl.Tests
 
 			mm.ChangeMaxADValue (2000);
 			Assert.Equal (2000, mm.CustomScale.MaxADValue);
+			Assert.Equal (2000, mm.MaxADValue);
 			Assert.Equal (10, mm.GetScaledValue (400));
 			inverted["mm"].ChangeMaxADValue (2000);
 			Assert.Equal (40, inverted["mm"].GetScaledValue (400));
@@ -206,6 +207,7 @@ namespace ZENLELIO.MTB.MicControl.Tests
 			Assert.True (Table (0, 5, 10, 0, 10, 30) != Table (0, 5, 20, 0, 10, 30));
 			Assert.True (Linear (0, 1000, 0, 50) == Linear (0, 1000, 0, 50));
 			Assert.True (Linear (0, 1000, 0, 50) != Linear (0, 900, 0, 50));
+			Assert.True (Linear (0, 1000, 0, 50) != Linear (0, 1000, 0, 60));
 			Assert.True ((MTBScale) null == null);
 
 			double[,] samples = { { 0, 5, 10 }, { 0, 10, 30 } };
