@@ -148,10 +148,10 @@ namespace ZENLELIO.MTB.MicControl
 						int nodeCount = n.ChildNodes.Count + 2;
 						double[,] table = new double[2, nodeCount];
 						// set 1st and last values
-						table[0, 0] = (double)minAD;
-						table[1, 0] = (double)min;
-						table[0, nodeCount - 1] = (double)maxAD;
-						table[1, nodeCount - 1] = (double)max;
+						table[0, 0] = minAD;
+						table[1, 0] = min;
+						table[0, nodeCount - 1] = maxAD;
+						table[1, nodeCount - 1] = max;
 						int x = 1;
 						foreach (XmlNode rowNode in n.SelectNodes("Sample"))
 						{

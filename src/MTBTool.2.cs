@@ -92,7 +92,7 @@ namespace ZENLELIO.MTB.MicControl
 
 		public static float ConvertCan29Float (byte[] dataArray, int index)
 		{
-			return (float) BitConverter.ToSingle (MTBTool.Reverse(dataArray, index, 4), 0);
+			return BitConverter.ToSingle (MTBTool.Reverse(dataArray, index, 4), 0);
 		}
 
 		public static double ConvertCan29Double (byte[] dataArray, int index)
@@ -125,8 +125,7 @@ namespace ZENLELIO.MTB.MicControl
 
 				if (types[i] != typeof(string))
 				{
-					int size = Can29Size (types[i]);
-					idx += size;
+					idx += Can29Size (types[i]);
 				}
 			}
 			return endData;
@@ -142,8 +141,7 @@ namespace ZENLELIO.MTB.MicControl
 				res = ConvertCan29String (dataArray, index);
 			else
 			{
-				int size = Can29Size (type);
-				byte[] reversed = MTBTool.Reverse (dataArray, index, size);
+				byte[] reversed = MTBTool.Reverse (dataArray, index, Can29Size (type));
 
 				if (type == typeof (bool))
 					res = BitConverter.ToBoolean (reversed, 0);

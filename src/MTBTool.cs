@@ -783,7 +783,7 @@ namespace ZENLELIO.MTB.MicControl
 
       if (m_IsLinear)
       {
-        double val = (scaledValue - Convert.ToDouble(m_Offset)) / Convert.ToDouble(m_ScaleFac);
+        double val = (scaledValue - m_Offset) / m_ScaleFac;
         // Rounds halves away from zero; for 2.5 it gives 3 and for -2.5 gives -3.
         return (int)(val < 0 ? val - 0.5 : val + 0.5); // used instead of round
       }
