@@ -95,10 +95,10 @@ namespace ZENLELIO.MTB.MicControl
 		public void InitFromXML (XmlNode node, ref String defaultUnit, bool invert)
 		{
 			XmlNode _ADRange = node["ADRange"];
-			string _minAD = _ADRange.Attributes["Min"].InnerXml;
-			int minAD = Int32.Parse (_minAD);
-			_minAD = _ADRange.Attributes["Max"].InnerXml;
-			int maxAD = Int32.Parse (_minAD);
+			string attributeText = _ADRange.Attributes["Min"].InnerXml;
+			int minAD = Int32.Parse (attributeText);
+			attributeText = _ADRange.Attributes["Max"].InnerXml;
+			int maxAD = Int32.Parse (attributeText);
 
 			// read scales
 			foreach (XmlNode n in node.SelectNodes ("ScaledRange"))
@@ -155,10 +155,10 @@ namespace ZENLELIO.MTB.MicControl
 						int x = 1;
 						foreach (XmlNode rowNode in n.SelectNodes("Sample"))
 						{
-							_minAD = rowNode.Attributes["AD"].InnerXml;
-							table[0, x] = Double.Parse (_minAD, System.Globalization.CultureInfo.InvariantCulture);							
-							_minAD = rowNode.Attributes["Scaled"].InnerXml;
-							table[1, x] = Double.Parse (_minAD, System.Globalization.CultureInfo.InvariantCulture);
+							attributeText = rowNode.Attributes["AD"].InnerXml;
+							table[0, x] = Double.Parse (attributeText, System.Globalization.CultureInfo.InvariantCulture);							
+							attributeText = rowNode.Attributes["Scaled"].InnerXml;
+							table[1, x] = Double.Parse (attributeText, System.Globalization.CultureInfo.InvariantCulture);
 							x++;
 						}
 						_scale.SetScaleTable (table);

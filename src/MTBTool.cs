@@ -243,22 +243,22 @@ namespace ZENLELIO.MTB.MicControl
 
       // interpolate the Points in between
       double retVal;
-      int m_IxLo = 0;
+      int nextSample = 0;
       for (int n = m_FromX; n < num + m_FromX; n++)
       {
         // On a sample point the stored value is taken and the index moves to the next sample, so
         // between samples it points at the upper end of the segment.
-        if (n == (int)scaleTable[0, m_IxLo])
+        if (n == (int)scaleTable[0, nextSample])
         {
-          retVal = scaleTable[1, m_IxLo];
-          m_IxLo++;
+          retVal = scaleTable[1, nextSample];
+          nextSample++;
         }
         else
         {
           // Berechnung der Steigung
-          retVal = ((scaleTable[1, m_IxLo] - scaleTable[1, m_IxLo - 1]) /
-                    (scaleTable[0, m_IxLo] - scaleTable[0, m_IxLo - 1])) *
-                    (n - scaleTable[0, m_IxLo - 1]) + scaleTable[1, m_IxLo - 1];
+          retVal = ((scaleTable[1, nextSample] - scaleTable[1, nextSample - 1]) /
+                    (scaleTable[0, nextSample] - scaleTable[0, nextSample - 1])) *
+                    (n - scaleTable[0, nextSample - 1]) + scaleTable[1, nextSample - 1];
         }
         m_AllValues.Add(retVal);
       }
