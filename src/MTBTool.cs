@@ -407,8 +407,7 @@ namespace ZENLELIO.MTB.MicControl
       m_MinADValue = 0;
       m_MaxADValue = 0;
       m_MinScaledValue = 0;
-      // m_MaxScaledValue is never set here, it keeps its default of zero.
-      m_MinScaledValue = 0;
+      m_MaxScaledValue = 0;
     }
 
     public string Unit
